@@ -1,0 +1,16 @@
+using CommunityToolkit.Maui;
+
+namespace EKey_1;
+
+public static class MauiProgram
+{
+    public static MauiApp CreateMauiApp()
+    {
+        var builder = MauiApp.CreateBuilder();
+        builder
+            .UseMauiApp<App>()
+            .UseMauiCommunityToolkit();
+
+        return builder.Build();
+    }
+}
