@@ -22,6 +22,86 @@ public class JobTests
     }
 
     [Fact]
+    public void AddSavesTwoDevicesAndListsThem()
+    {
+        string output = Phone.Start("""
+            tap +
+            type NameEntry Gate
+            type MobileEntry 09123456789
+            type PasswordEntry 5678
+            tap ذخیره
+            tap +
+            type NameEntry Pride
+            type MobileEntry 09121111111
+            pick TypePicker Car
+            tap ذخیره
+            """);
+
+        string main = Phone.LastScreen(output);
+        Assert.StartsWith("== صفحه اصلی", main);
+        Assert.Contains("image smartgarage.png\nGate\n", main);
+        Assert.Contains("image car_side.png\nPride\n", main);
+        var saved = Phone.SavedDevices();
+        Assert.Equal(["Gate", "Pride"], saved.Select(d => d.Name));
+        Assert.Equal(("09123456789", "5678"), (saved[0].PhoneNumber, saved[0].Password));
+        Assert.Equal("Car", saved[1].DeviceType);
+    }
+
+    [Fact]
+    public void AddRefusesABlankNameOrNumber()
+    {
+        string output = Phone.Start("""
+            tap +
+            type MobileEntry 09123456789
+            tap ذخیره
+            tap باشه
+            type NameEntry Gate
+            type MobileEntry
+            tap ذخیره
+            """);
+
+        Assert.Equal(2, Phone.Count(output, "<< خطا: نام و شماره دستگاه را وارد کنید. [باشه] >>"));
+        Assert.StartsWith("== افزودن دستگاه", Phone.LastScreen(output));
+        Assert.Null(Phone.Preference("SavedDevices"));
+    }
+
+    [Fact]
+    public void EditReplacesTheDeviceUnderItsId()
+    {
+        var gate = Gate;
+        string output = Phone.Start("tap 2\ntap ویرایش\ntype NameEntry Garage door\ntap ذخیره", gate, Car);
+
+        Assert.Contains("[NameEntry] entry: Gate\n", output);
+        Assert.Contains("\nGarage door\n", Phone.LastScreen(output));
+        var saved = Phone.SavedDevices();
+        Assert.Equal(["Garage door", "Pride"], saved.Select(d => d.Name));
+        Assert.Equal(gate.Id, saved[0].Id);
+    }
+
+    [Fact]
+    public void DeleteRemovesTheDeviceAfterConfirming()
+    {
+        string output = Phone.Start("tap 4\ntap حذف\ntap بله", Gate, Car);
+
+        Assert.Contains("<< تایید حذف: آیا از حذف «Pride» اطمینان دارید؟ [بله] [خیر] >>", output);
+        Assert.DoesNotContain("Pride", Phone.LastScreen(output));
+        Assert.Equal(["Gate"], Phone.SavedDevices().Select(d => d.Name));
+    }
+
+    [Fact]
+    public void TappingACardOpensItsControlPage()
+    {
+        string output = Phone.Start("tap 3", Gate, Car);
+
+        Assert.Contains("[Pride] swipe Pride\n[UpBorder]", Phone.LastScreen(output));
+        Assert.Equal("09121111111", Phone.Preference("SelectedDevicePhone"));
+
+        output = Phone.Start("tap 1", Gate, Car);
+        Assert.Contains("[Gate] swipe Gate\n[UpBorder]", Phone.LastScreen(output));
+        Assert.Equal("09123456789", Phone.Preference("SelectedDevicePhone"));
+    }
+
+    [Fact]
     public async Task SendCommandHandsTheSmsOverOnlyWithANumberAndText()
     {
         var printed = new StringWriter();
