@@ -102,6 +102,71 @@ public class JobTests
     }
 
     [Fact]
+    public void DoorCommandSendsPasswordAndSuffixThenCoolsDownAcrossVisits()
+    {
+        string output = Phone.Start("tap 1\ntap UpBorder\ntap UpBorder\ntap 7\ntap 1", Gate);
+
+        Assert.Equal(1, Phone.Count(output, "SMS to 09123456789: 5678*11\nToast: پیام ارسال شد\n"));
+        Assert.Equal(1, Phone.Count(output, "SMS to"));
+        Assert.Matches(@"\[UpBorder\] \(disabled\)\n\d+\n\[UnlockBorder\]\n", Phone.LastScreen(output));
+    }
+
+    [Fact]
+    public void DoorCommandCoolsDownPerDeviceFallsBackTo1234AndNeedsANumber()
+    {
+        string output = Phone.Start("tap 1\ntap LockBorder\ntap 7\ntap 3\ntap LockBorder", Gate, Car);
+
+        Assert.Contains("SMS to 09123456789: 5678*44\n", output);
+        Assert.Contains("SMS to 09121111111: 1234*44\n", output);
+
+        output = Phone.Start("tap 1\ntap UpBorder", new DeviceModel { Name = "Gate" });
+        Assert.Contains("<< خطا: دستگاه معتبری انتخاب نشده است. [باشه] >>", output);
+        Assert.DoesNotContain("SMS to", output);
+    }
+
+    [Fact]
+    public void SwipingTheTitleSendsTheSignalQueryOnceInTwentySeconds()
+    {
+        string output = Phone.Start("tap 1\nswipe Gate left\nswipe Gate left", Gate);
+
+        Assert.Equal(1, Phone.Count(output, "SMS to 09123456789: 5678*66\n"));
+        Assert.Equal(1, Phone.Count(output, "SMS to"));
+    }
+
+    [Fact]
+    public void HomeTileGoesBackToMainPage()
+    {
+        string output = Phone.Start("tap 1\ntap 7", Gate);
+
+        Assert.StartsWith("== صفحه اصلی", Phone.LastScreen(output));
+    }
+
+    [Fact]
+    public void ReplyFromASavedDeviceIsToastedAndNotified()
+    {
+        string output = Phone.Start("""
+            sms +989123456789 Ok Door is lock
+            sms +989123456789 Battery low
+            sms +989350000000 Ok Door is lock
+            """, Gate);
+
+        Assert.Contains("Toast: Gate: درب قفل شد\nNotification [ekey_notifications] Gate: درب قفل شد (opens MainActivity)\n", output);
+        Assert.Contains("Toast: Gate: Battery low\nNotification [ekey_notifications] Gate: Battery low (opens MainActivity)\n", output);
+        Assert.Equal(2, Phone.Count(output, "Toast:"));
+    }
+
+    [Fact]
+    public void ReplyMatchesTheSavedNumberInEachFormAndIgnoresCase()
+    {
+        var gate = Gate;
+        gate.PhoneNumber = "+98 912 345 6789";
+        string output = Phone.Start("sms 09123456789 OK DOOR IS LOCK\nsms 9123456789 The Door is closed", gate);
+
+        Assert.Contains("Toast: Gate: درب قفل شد\n", output);
+        Assert.Contains("Toast: Gate: درب بسته شده است\n", output);
+    }
+
+    [Fact]
     public async Task SendCommandHandsTheSmsOverOnlyWithANumberAndText()
     {
         var printed = new StringWriter();
