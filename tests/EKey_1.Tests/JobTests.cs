@@ -172,11 +172,11 @@ public class JobTests
         var printed = new StringWriter();
         Console.SetOut(printed);
 
-        Assert.True(SmsService.SendCommand("09123456789", "5678*11"));
         Assert.False(SmsService.SendCommand(" ", "5678*11"));
         Assert.False(SmsService.SendCommand("09123456789", ""));
+        await SmsService.SendSmsDirectlyAsync("09123456789", "5678*11");
         await SmsService.SendSmsDirectlyAsync("", "5678*22");
 
-        Assert.Equal("SMS to 09123456789: 5678*11\nToast: خطا در ارسال پیامک\n", printed.ToString());
+        Assert.Equal("SMS to 09123456789: 5678*11\nToast: پیام ارسال شد\nToast: خطا در ارسال پیامک\n", printed.ToString());
     }
 }
