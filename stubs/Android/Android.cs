@@ -1,4 +1,4 @@
-// Stand-in for the Android SDK (Mono.Android), which is not on these machines: only the members that
+// Stand-in for the Android SDK (Mono.Android), which is not available here: only the members that
 // the app calls. Each does on this machine what the phone does: an SMS handed to SmsManager and a
 // toast are printed; SMS_RECEIVED carries the messages the phone stand-in (stubs/Host) delivers.
 using Android.Content;

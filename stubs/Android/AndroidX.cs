@@ -1,4 +1,4 @@
-// Stand-in for AndroidX.Core (Xamarin.AndroidX.Core), which is not served here: notifications are
+// Stand-in for AndroidX.Core (Xamarin.AndroidX.Core), which is not available here: notifications are
 // printed, and one posted to a channel that was never created is dropped, as Android 8+ does.
 using Android.App;
 using Android.Content;

@@ -1,4 +1,4 @@
-// Stand-in for CommunityToolkit.Maui, which is not served here: a toast prints its text.
+// Stand-in for CommunityToolkit.Maui, which is not available here: a toast prints its text.
 using CommunityToolkit.Maui.Core;
 
 namespace CommunityToolkit.Maui

@@ -1,4 +1,4 @@
-// Stand-ins for MAUI's Android-only types, which come with the Android workload (not on these machines).
+// Stand-ins for MAUI's Android-only types, which come with the Android workload (not available here).
 using Android.Runtime;
 
 namespace Microsoft.Maui
