@@ -37,15 +37,10 @@ namespace Android.Content
 
         public string? Action { get; }
         public Type? Component { get; }
-        public ActivityFlags Flags { get; private set; }
         // What an SMS_RECEIVED broadcast carries (Android keeps them as PDUs in its extras).
         public SmsMessage[] Messages { get; init; } = [];
 
-        public Intent AddFlags(ActivityFlags flags)
-        {
-            Flags |= flags;
-            return this;
-        }
+        public Intent AddFlags(ActivityFlags flags) => this;
     }
 
     public abstract class BroadcastReceiver
